@@ -5,6 +5,13 @@ namespace Interop.ITSLinkClient
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
+    // The base of IITSLinkInterfaceVB4; none of its members is called, so none is declared. Its
+    // id is this project's own, as nothing asks the link for it.
+    [CompilerGenerated, ComImport, Guid("16DAC99D-C5DF-4AAA-B2D6-DA813ACE7105"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier]
+    public interface IITSLinkInterfaceVB3
+    {
+    }
+
     [CompilerGenerated, ComImport, Guid("58C65004-953E-463C-8580-5F8225C6B42C"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier]
     public interface IITSLinkInterfaceVB4 : IITSLinkInterfaceVB3
     {
