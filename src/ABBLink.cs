@@ -192,57 +192,58 @@ namespace IxsaTro {
         /// <summary>
         /// The command methods below raise these when their COM call throws. They pass the
         /// exception's HRESULT or E_EXCEPTION, so a listener sees a failed command as a completion
-        /// carrying an error code.
+        /// carrying an error code. Each starts with an empty handler, so raising one that nobody
+        /// subscribed to is safe.
         /// </summary>
-        public event SimulationCommandResult LinkFailure;
+        public event SimulationCommandResult LinkFailure = delegate { };
 
-        public event SimulationCommandResult StartSimulationCompleted;
+        public event SimulationCommandResult StartSimulationCompleted = delegate { };
 
-        public event SimulationCommandResult StopSimulationCompleted;
+        public event SimulationCommandResult StopSimulationCompleted = delegate { };
 
-        public event SimulationCommandResult FreezeCompleted;
+        public event SimulationCommandResult FreezeCompleted = delegate { };
 
-        public event SimulationCommandResult ResumeCompleted;
+        public event SimulationCommandResult ResumeCompleted = delegate { };
 
-        public event SimulationCommandResult StepExecutionStarted;
+        public event SimulationCommandResult StepExecutionStarted = delegate { };
 
-        public event SimulationCommandResult StepExecutionCompleted;
+        public event SimulationCommandResult StepExecutionCompleted = delegate { };
 
-        public event SimulationCommandResult SaveSnapshotResumeReady;
+        public event SimulationCommandResult SaveSnapshotResumeReady = delegate { };
 
-        public event SimulationCommandResult SaveSnapshotCompleted;
+        public event SimulationCommandResult SaveSnapshotCompleted = delegate { };
 
-        public event SimulationCommandResult SaveICResumeReady;
+        public event SimulationCommandResult SaveICResumeReady = delegate { };
 
-        public event SimulationCommandResult SaveICCompleted;
+        public event SimulationCommandResult SaveICCompleted = delegate { };
 
-        public event SimulationCommandResult SaveAbortCompleted;
+        public event SimulationCommandResult SaveAbortCompleted = delegate { };
 
-        public event SimulationCommandResult LoadSnapshotCompleted;
+        public event SimulationCommandResult LoadSnapshotCompleted = delegate { };
 
-        public event SimulationCommandResult LoadICCompleted;
+        public event SimulationCommandResult LoadICCompleted = delegate { };
 
-        public event SimulationCommandResult LoadAbortCompleted;
+        public event SimulationCommandResult LoadAbortCompleted = delegate { };
 
-        public event SimulationCommandResult DeleteCompleted;
+        public event SimulationCommandResult DeleteCompleted = delegate { };
 
-        public event SimulationCommandResult ClearEventsCompleted;
+        public event SimulationCommandResult ClearEventsCompleted = delegate { };
 
-        public event SimulationCommandResult ClearHistoryCompleted;
+        public event SimulationCommandResult ClearHistoryCompleted = delegate { };
 
-        public event SimulationCommandResult AckAllAlarmsCompleted;
+        public event SimulationCommandResult AckAllAlarmsCompleted = delegate { };
 
-        public event SimulationCommandResult AckLatchedHardwareStatusCompleted;
+        public event SimulationCommandResult AckLatchedHardwareStatusCompleted = delegate { };
 
-        public event SimulationCommandResult SwitchCheckStarted;
+        public event SimulationCommandResult SwitchCheckStarted = delegate { };
 
-        public event SimulationCommandString SwitchCheckStatus;
+        public event SimulationCommandString SwitchCheckStatus = delegate { };
 
-        public event SimulationCommandResult SwitchCheckCompleted;
+        public event SimulationCommandResult SwitchCheckCompleted = delegate { };
 
-        public event SimulationCommandResult ClearAlarmCommentsCompleted;
+        public event SimulationCommandResult ClearAlarmCommentsCompleted = delegate { };
 
-        public event SimulationCommandResult ClearOperatorNotesCompleted;
+        public event SimulationCommandResult ClearOperatorNotesCompleted = delegate { };
 
         /// <summary>
         /// Initialises the link with the simulator's host and port. Unlike the other commands, it

@@ -62,13 +62,13 @@ namespace IxsaTro {
         }
 
         /// <summary>
-        /// Gives "Connection Error: No Link" when no link exists, and "Connection Error: " plus the
-        /// message when an exception escapes the link.
+        /// Gives the link's own text, "Connection Error: No Link" when no link exists, and
+        /// "Connection Error: " plus the message when an exception escapes the link.
         /// </summary>
         public string Connect(string host, int port) {
             try {
                 if ((this._link) != null) {
-                    this._link.Connect(host, port);
+                    return this._link.Connect(host, port);
                 }
                 else {
                     return "Connection Error: No Link";
@@ -77,7 +77,6 @@ namespace IxsaTro {
             catch (Exception ex) {
                 return "Connection Error: " + ex.Message;
             }
-            return "Success";
         }
 
         /// <summary>

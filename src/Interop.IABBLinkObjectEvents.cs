@@ -9,7 +9,7 @@ namespace IxsaTro
     {
 
         [DispId(1)]
-        void FloatPropertyChanging(float NewValue, ref bool Cancel);
+        void StatusPropertyChanging(string NewValue, ref bool Cancel);
 
 
     }

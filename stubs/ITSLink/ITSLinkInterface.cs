@@ -111,12 +111,18 @@ namespace ITSLink {
         public bool Replay { get; private set; }
 
         /// <summary>
-        /// Every command served and every callback raised, in order.
+        /// Every command served and every callback raised so far, in order.
         /// </summary>
-        public List<string> Log { get; } = new List<string>();
+        public string[] Log {
+            get {
+                lock (this.log)
+                    return this.log.ToArray();
+            }
+        }
 
         public Dictionary<int, object> Sinks { get; } = new Dictionary<int, object>();
 
+        readonly List<string> log = new List<string>();
         readonly Dictionary<string, DateTime> snapshots = new Dictionary<string, DateTime>();
         readonly Dictionary<string, DateTime> initialConditions = new Dictionary<string, DateTime>();
         int lastCookie;
@@ -271,8 +277,8 @@ namespace ITSLink {
         /// </summary>
         void Serve(string command, int delayMs, params string[] callbacks) {
             Console.WriteLine("ITSLink: " + command);
-            lock (this.Log)
-                this.Log.Add(command);
+            lock (this.log)
+                this.log.Add(command);
             if (callbacks.Length == 0)
                 return;
             new Thread(() => {
@@ -281,8 +287,8 @@ namespace ITSLink {
                     object[] sinks;
                     lock (this.Sinks)
                         sinks = this.Sinks.Values.ToArray();
-                    lock (this.Log)
-                        this.Log.Add(callback);
+                    lock (this.log)
+                        this.log.Add(callback);
                     foreach (object sink in sinks) {
                         Type events = sink.GetType().GetInterfaces().First(i => i.GUID == new Guid(EventsId));
                         events.GetMethod(callback).Invoke(sink, new object[] { 0 });
