@@ -3,9 +3,9 @@
  * event interface. Each command is forwarded and its outcome becomes text: "Success" when the COM
  * call returns, or "Error:" plus the exception message when it throws. On a throw it also raises
  * the matching public event with the COM error code, or with E_EXCEPTION for other exceptions. For
- * start, freeze, resume, snapshot and initial-condition commands, a successful call clears a flag
- * in the shared Status object, and the simulator's completion callback sets it back to true for
- * ABBLinkObject to poll.
+ * start, freeze, resume, snapshot and initial-condition commands, a flag in the shared Status
+ * object is cleared before the call and put back if the call fails, and the simulator's completion
+ * callback, which may come while the call runs, sets it back to true for ABBLinkObject to poll.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -267,20 +267,23 @@ namespace IxsaTro {
         /// passes E_EXCEPTION, which is -1.
         /// </summary>
         public string StartSimulation() {
+            // Marks the start as pending before the call, as the StartSimulationCompleted callback
+            // that sets it back to true may come while the call runs.
+            bool wasCompleted = this.Status.isStartSimulationCompleted;
+            this.Status.isStartSimulationCompleted = false;
             try {
                 this._link.StartSimulation();
             }
             catch (COMException ex) {
+                this.Status.isStartSimulationCompleted = wasCompleted;
                 this.StartSimulationCompleted(ex.ErrorCode);
                 return "Error:" + ex.Message;
             }
             catch (Exception ex) {
+                this.Status.isStartSimulationCompleted = wasCompleted;
                 this.StartSimulationCompleted(E_EXCEPTION);
                 return "Error:" + ex.Message;
             }
-            // Marks the start as pending only after the call returned without throwing; the
-            // StartSimulationCompleted callback sets it back to true.
-            this.Status.isStartSimulationCompleted = false;
             return "Success";
         }
 
@@ -306,20 +309,23 @@ namespace IxsaTro {
         /// Delay goes to the link unchanged.
         /// </summary>
         public string Freeze(int Delay) {
+            // Stays false until the FreezeCompleted callback arrives, perhaps during the call;
+            // ABBLinkObject spins on this flag.
+            bool wasCompleted = this.Status.isFreezeCompleted;
+            this.Status.isFreezeCompleted = false;
             try {
                 this._link.Freeze(Delay);
             }
             catch (COMException ex) {
+                this.Status.isFreezeCompleted = wasCompleted;
                 this.FreezeCompleted(ex.ErrorCode);
                 return "Error:" + ex.Message;
             }
             catch (Exception ex) {
+                this.Status.isFreezeCompleted = wasCompleted;
                 this.FreezeCompleted(E_EXCEPTION);
                 return "Error:" + ex.Message;
             }
-            // Stays false until the FreezeCompleted callback arrives; ABBLinkObject spins on this
-            // flag.
-            this.Status.isFreezeCompleted = false;
             return "Success";
         }
 
@@ -328,19 +334,22 @@ namespace IxsaTro {
         /// simulator in one call.
         /// </summary>
         public string Resume(DateTime NewTime, float speedFactor, bool Replay) {
+            // Pending until ResumeCompleted arrives; a following ABBLinkObject.Freeze waits on it.
+            bool wasCompleted = this.Status.isResumeCompleted;
+            this.Status.isResumeCompleted = false;
             try {
                 this._link.Resume2(NewTime, speedFactor, Replay);
             }
             catch (COMException ex) {
+                this.Status.isResumeCompleted = wasCompleted;
                 this.ResumeCompleted(ex.ErrorCode);
                 return "Error:" + ex.Message;
             }
             catch (Exception ex) {
+                this.Status.isResumeCompleted = wasCompleted;
                 this.ResumeCompleted(E_EXCEPTION);
                 return "Error:" + ex.Message;
             }
-            // Pending until ResumeCompleted arrives; a following ABBLinkObject.Freeze waits on it.
-            this.Status.isResumeCompleted = false;
             return "Success";
         }
 
@@ -367,24 +376,27 @@ namespace IxsaTro {
 
         /// <summary>
         /// A failure raises the resume-ready stage and then the completion stage with the same
-        /// code. A success clears isSaveSnapshotCompleted until the SaveSnapshotCompleted callback
-        /// sets it again.
+        /// code. isSaveSnapshotCompleted is cleared before the call, put back on a failure, and set
+        /// again by the SaveSnapshotCompleted callback.
         /// </summary>
         public string SaveSnapshot(string ID) {
+            bool wasCompleted = this.Status.isSaveSnapshotCompleted;
+            this.Status.isSaveSnapshotCompleted = false;
             try {
                 this._link.SaveSnapshot(ID);
             }
             catch (COMException ex) {
+                this.Status.isSaveSnapshotCompleted = wasCompleted;
                 this.SaveSnapshotResumeReady(ex.ErrorCode);
                 this.SaveSnapshotCompleted(ex.ErrorCode);
                 return "Error:" + ex.Message;
             }
             catch (Exception ex) {
+                this.Status.isSaveSnapshotCompleted = wasCompleted;
                 this.SaveSnapshotResumeReady(E_EXCEPTION);
                 this.SaveSnapshotCompleted(E_EXCEPTION);
                 return "Error:" + ex.Message;
             }
-            this.Status.isSaveSnapshotCompleted = false;
             return "Success";
         }
 
@@ -393,20 +405,23 @@ namespace IxsaTro {
         /// flag can tell the two kinds of save apart.
         /// </summary>
         public string SaveSnapshotOnTheFly(string ID) {
+            bool wasCompleted = this.Status.isSaveSnapshotCompleted;
+            this.Status.isSaveSnapshotCompleted = false;
             try {
                 this._link.SaveSnapshotOnTheFly(ID);
             }
             catch (COMException ex) {
+                this.Status.isSaveSnapshotCompleted = wasCompleted;
                 this.SaveSnapshotResumeReady(ex.ErrorCode);
                 this.SaveSnapshotCompleted(ex.ErrorCode);
                 return "Error:" + ex.Message;
             }
             catch (Exception ex) {
+                this.Status.isSaveSnapshotCompleted = wasCompleted;
                 this.SaveSnapshotResumeReady(E_EXCEPTION);
                 this.SaveSnapshotCompleted(E_EXCEPTION);
                 return "Error:" + ex.Message;
             }
-            this.Status.isSaveSnapshotCompleted = false;
             return "Success";
         }
 
@@ -415,20 +430,23 @@ namespace IxsaTro {
         /// completion stage, and a success leaves isSaveICCompleted false until the callback.
         /// </summary>
         public string SaveIC(string ID, bool Full) {
+            bool wasCompleted = this.Status.isSaveICCompleted;
+            this.Status.isSaveICCompleted = false;
             try {
                 this._link.SaveIC(ID, Full);
             }
             catch (COMException ex) {
+                this.Status.isSaveICCompleted = wasCompleted;
                 this.SaveICResumeReady(ex.ErrorCode);
                 this.SaveICCompleted(ex.ErrorCode);
                 return "Error:" + ex.Message;
             }
             catch (Exception ex) {
+                this.Status.isSaveICCompleted = wasCompleted;
                 this.SaveICResumeReady(E_EXCEPTION);
                 this.SaveICCompleted(E_EXCEPTION);
                 return "Error:" + ex.Message;
             }
-            this.Status.isSaveICCompleted = false;
             return "Success";
         }
 
@@ -454,18 +472,21 @@ namespace IxsaTro {
         /// A success leaves isLoadSnapshotCompleted false until the LoadSnapshotCompleted callback.
         /// </summary>
         public string LoadSnapshot(string ID) {
+            bool wasCompleted = this.Status.isLoadSnapshotCompleted;
+            this.Status.isLoadSnapshotCompleted = false;
             try {
                 this._link.LoadSnapshot(ID);
             }
             catch (COMException ex) {
+                this.Status.isLoadSnapshotCompleted = wasCompleted;
                 this.LoadSnapshotCompleted(ex.ErrorCode);
                 return "Error:" + ex.Message;
             }
             catch (Exception ex) {
+                this.Status.isLoadSnapshotCompleted = wasCompleted;
                 this.LoadSnapshotCompleted(E_EXCEPTION);
                 return "Error:" + ex.Message;
             }
-            this.Status.isLoadSnapshotCompleted = false;
             return "Success";
         }
 
@@ -474,18 +495,21 @@ namespace IxsaTro {
         /// LoadICCompleted callback.
         /// </summary>
         public string LoadIC(string ID, bool Full) {
+            bool wasCompleted = this.Status.isLoadICCompleted;
+            this.Status.isLoadICCompleted = false;
             try {
                 this._link.LoadIC(ID, Full);
             }
             catch (COMException ex) {
+                this.Status.isLoadICCompleted = wasCompleted;
                 this.LoadICCompleted(ex.ErrorCode);
                 return "Error:" + ex.Message;
             }
             catch (Exception ex) {
+                this.Status.isLoadICCompleted = wasCompleted;
                 this.LoadICCompleted(E_EXCEPTION);
                 return "Error:" + ex.Message;
             }
-            this.Status.isLoadICCompleted = false;
             return "Success";
         }
 

@@ -162,8 +162,8 @@ namespace IxsaTro {
             string result = this._link.Freeze(Delay);
             if (result != "Success")
                 return result;
-            // ABBLink.Freeze has just set isFreezeCompleted to false, so this loop sleeps at least
-            // once and ends when the FreezeCompleted callback sets it back to true.
+            // ABBLink.Freeze cleared isFreezeCompleted before its call, so this loop sleeps at least
+            // once and ends when the FreezeCompleted callback, perhaps already come, sets it to true.
             timeoutCnt = 0;
             while (true) {
                 System.Threading.Thread.Sleep(sleepMs);
@@ -319,8 +319,8 @@ namespace IxsaTro {
         #endregion
 
         /// <summary>
-        /// ClassId names this class in the Guid attribute, in the class factory's riid check and in
-        /// CoRegisterClassObject.
+        /// ClassId names this class in the Guid attribute and in CoRegisterClassObject; the class
+        /// factory's riid check takes InterfaceId.
         /// </summary>
         internal const string ClassId = "0EAA4B2D-07C6-4E73-ABFD-59E8EC4AAFD6";
         internal const string InterfaceId = "7F8DD008-890B-4FA1-BA92-6F774BCB1BDE";

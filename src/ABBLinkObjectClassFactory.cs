@@ -17,7 +17,7 @@ namespace IxsaTro {
                 Marshal.ThrowExceptionForHR(COMNative.CLASS_E_NOAGGREGATION);
 
             // Create the instance of the .NET object
-            if (riid == new Guid(ABBLinkObject.ClassId) || riid == new Guid(COMNative.IID_IDispatch) || riid == new Guid(COMNative.IID_IUnknown)) {
+            if (riid == new Guid(ABBLinkObject.InterfaceId) || riid == new Guid(COMNative.IID_IDispatch) || riid == new Guid(COMNative.IID_IUnknown)) {
                 ppvObject = Marshal.GetComInterfaceForObject(new ABBLinkObject(), typeof(IABBLinkObject));
             }
             else

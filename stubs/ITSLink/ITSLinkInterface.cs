@@ -5,7 +5,8 @@
  * ITSLinkInterface.Register puts its class factory into the ole32 stand-in's class table; whatever
  * builds an ABBLinkObject calls it first. Each command served is one line on standard output; a
  * refused one throws a COMException with E_FAIL. Completion callbacks come later, from another
- * thread, to every sink that Advise holds, through the sink's events interface.
+ * thread, or with no delay during the call itself, to every sink that Advise holds, through the
+ * sink's events interface.
  */
 using System;
 using System.Collections.Generic;
@@ -73,9 +74,13 @@ namespace ITSLink {
         const string EventsId = "6DD9252F-AB29-4ED4-8825-69CD41EF1F7A";
         const int E_FAIL = unchecked((int)0x80004005);
         const int CONNECT_E_NOCONNECTION = unchecked((int)0x80040200);
-        const int CallbackDelay = 50;
 
         static bool registered;
+
+        /// <summary>
+        /// How long the simulator takes to complete a command other than Freeze, in milliseconds.
+        /// </summary>
+        public static int CallbackDelay { get; set; } = 50;
 
         /// <summary>
         /// Registers the link's class with the ole32 stand-in, once a process.
@@ -273,7 +278,8 @@ namespace ITSLink {
         }
 
         /// <summary>
-        /// Prints and logs the command, then raises the callbacks, each with 0, after delayMs.
+        /// Prints and logs the command, then raises the callbacks, each with 0, after delayMs, or
+        /// before it returns when delayMs is 0.
         /// </summary>
         void Serve(string command, int delayMs, params string[] callbacks) {
             Console.WriteLine("ITSLink: " + command);
@@ -281,7 +287,7 @@ namespace ITSLink {
                 this.log.Add(command);
             if (callbacks.Length == 0)
                 return;
-            new Thread(() => {
+            Action raise = () => {
                 Thread.Sleep(delayMs);
                 foreach (string callback in callbacks) {
                     object[] sinks;
@@ -294,7 +300,11 @@ namespace ITSLink {
                         events.GetMethod(callback).Invoke(sink, new object[] { 0 });
                     }
                 }
-            }) { IsBackground = true }.Start();
+            };
+            if (delayMs == 0)
+                raise();
+            else
+                new Thread(() => raise()) { IsBackground = true }.Start();
         }
 
         public void FindConnectionPoint(ref Guid riid, out IConnectionPoint ppCP) {

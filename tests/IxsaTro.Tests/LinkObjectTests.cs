@@ -216,15 +216,43 @@ namespace IxsaTro.Tests {
             Assert.NotEqual(threadId, otherThreadId);
         }
 
+        /// <summary>
+        /// A simulator that completes each command before its call returns.
+        /// </summary>
+        [Fact]
+        public void ACompletionThatComesDuringTheCallIsKept() {
+            ITSLinkInterface.CallbackDelay = 0;
+            try {
+                WithConnected(linkObject => {
+                    linkObject.Resume(Morning, 1f, false);
+                    linkObject.SaveSnapshot("A");
+                    Assert.True(linkObject.Status.isSaveSnapshotCompleted);
+                    linkObject.SaveSnapshotOnTheFly("A");
+                    linkObject.SaveIC("IC1", false);
+                    linkObject.LoadIC("IC1", false);
+                    linkObject.LoadSnapshot("A");
+                    SimulatorStatus status = linkObject.Status;
+                    Assert.Equal(new[] { true, true, true, true, true }, new[] { status.isResumeCompleted, status.isSaveSnapshotCompleted, status.isSaveICCompleted, status.isLoadICCompleted, status.isLoadSnapshotCompleted });
+                    Assert.Equal("Success", linkObject.StartSimulation());
+                    Assert.Equal("Success", linkObject.Freeze(0));
+                });
+            }
+            finally {
+                ITSLinkInterface.CallbackDelay = 50;
+            }
+        }
+
         [Fact]
         public void ARefusedCommandGivesErrorTextAndRaisesItsEventWithTheHResult() {
             Client.OnThread(() => Assert.StartsWith("Error:", new ABBLinkObject().StartSimulation()));
+            Client.OnThread(() => Assert.StartsWith("Error:", new ABBLinkObject().Freeze(0)));
             ABBLink link = new ABBLink();
             link.Status = new SimulatorStatus();
             int raised = 0;
             link.StartSimulationCompleted += lError => raised = lError;
             Assert.StartsWith("Error:", link.StartSimulation());
             Assert.Equal(E_FAIL, raised);
+            Assert.True(link.Status.isStartSimulationCompleted, "a refused start is not left pending");
         }
     }
 }

@@ -28,10 +28,12 @@ namespace IxsaTro.Tests {
         }
 
         [Fact]
-        public void ClassFactoryGivesTheObjectForIUnknownAndRefusesAggregationAndOtherInterfaces() {
+        public void ClassFactoryGivesTheObjectForIUnknownAndIABBLinkObjectAndRefusesAggregationAndOtherInterfaces() {
             Thread server = Client.StartServer();
             Client.OnThread(() => {
-                IntPtr unknown, other;
+                IntPtr unknown, typed, other;
+                Assert.Equal(0, Client.Create(typeof(IABBLinkObject).GUID.ToString(), IntPtr.Zero, out typed));
+                Marshal.Release(typed);
                 Assert.Equal(0, Client.Create(Client.IID_IUnknown, IntPtr.Zero, out unknown));
                 ((IABBLinkObject)Marshal.GetObjectForIUnknown(unknown)).Connect("simhost", 5000);
                 Assert.Equal("simhost", ITSLink.ITSLinkInterface.Last.Host);
