@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 namespace IxsaTro
 {
-    [ComVisible(true), Guid("7F8DD008-890B-4FA1-BA92-6F774BCB1BDE")]
+    [ComVisible(true), Guid(ABBLinkObject.InterfaceId)]
     public interface IABBLinkObject
     {
         string StatusProperty { get; set; }
