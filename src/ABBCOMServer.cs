@@ -40,14 +40,14 @@ namespace IxsaTro {
             // The class is registered suspended and then resumed, so clients can only reach it
             // once registration succeeded; a failed resume revokes the registration before
             // throwing.
-            int nRetVal = COMNative.CoRegisterClassObject(ref clsid, new ABBLinkObjectClassFactory(), CLSCTX.LOCAL_SERVER, REGCLS.MULTIPLEUSE | REGCLS.SUSPENDED, out this._cookieSimpleObj);
+            int nRetVal = COMNative.CoRegisterClassObject(ref clsid, new ABBLinkObjectClassFactory(), CLSCTX.LOCAL_SERVER, REGCLS.MULTIPLEUSE | REGCLS.SUSPENDED, out this._cookieABBLinkObject);
             if (nRetVal != COMNative.S_OK)
                 throw new System.ApplicationException("CoRegisterClassObject failed w/err 0x" + nRetVal.ToString("X"));
 
             nRetVal = COMNative.CoResumeClassObjects();
             if (nRetVal != COMNative.S_OK) {
-                if (this._cookieSimpleObj != 0)
-                    COMNative.CoRevokeClassObject(this._cookieSimpleObj);
+                if (this._cookieABBLinkObject != 0)
+                    COMNative.CoRevokeClassObject(this._cookieABBLinkObject);
                 throw new System.ApplicationException("CoResumeClassObjects failed w/err 0x" + nRetVal.ToString("X"));
             }
 
@@ -68,8 +68,8 @@ namespace IxsaTro {
         }
 
         void PostMessageLoop() {
-            if (this._cookieSimpleObj != 0)
-                COMNative.CoRevokeClassObject(this._cookieSimpleObj);
+            if (this._cookieABBLinkObject != 0)
+                COMNative.CoRevokeClassObject(this._cookieABBLinkObject);
             if (_gcTimer != null)
                 this._gcTimer.Dispose();
             Thread.Sleep(1000);
@@ -124,7 +124,7 @@ namespace IxsaTro {
         uint _nMainThreadID;
         int _nLockCnt;
         Timer _gcTimer;
-        uint _cookieSimpleObj;
+        uint _cookieABBLinkObject;
 
     }
 
