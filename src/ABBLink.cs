@@ -728,10 +728,9 @@ namespace IxsaTro {
             if (disposing) {
                 IConnectionPointContainer cpContainer = this._link as IConnectionPointContainer;
                 if (cpContainer != null) {
-                    IConnectionPointContainer cpc = cpContainer;
                     IConnectionPoint cp;
                     Guid riidEvent = new Guid(IID__IITSLinkInterfaceVBEvents4);
-                    cpc.FindConnectionPoint(ref riidEvent, out cp);
+                    cpContainer.FindConnectionPoint(ref riidEvent, out cp);
                     cp.Unadvise(this._linkEventsCookie);
                 }
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(this._link);

@@ -67,7 +67,7 @@ namespace IxsaTro {
         /// </summary>
         public string Connect(string host, int port) {
             try {
-                if ((this._link) != null) {
+                if (this._link != null) {
                     return this._link.Connect(host, port);
                 }
                 else {
@@ -133,10 +133,7 @@ namespace IxsaTro {
         }
 
         public string StopSimulation() {
-
-            string result = this._link.StopSimulation();
-            return result;
-
+            return this._link.StopSimulation();
         }
 
         /// <summary>
@@ -183,14 +180,11 @@ namespace IxsaTro {
         /// arrives, and a following Freeze waits for that.
         /// </summary>
         public string Resume(DateTime NewTime, float speedFactor, bool Replay) {
-            string result = this._link.Resume(NewTime, speedFactor, Replay);
-            return result;
+            return this._link.Resume(NewTime, speedFactor, Replay);
         }
 
         public string StepExecution(int ExecutionTime, float speedFactor) {
-            string result = this._link.StepExecution(ExecutionTime, speedFactor);
-            return result;
-
+            return this._link.StepExecution(ExecutionTime, speedFactor);
         }
 
         /// <summary>
@@ -198,83 +192,67 @@ namespace IxsaTro {
         /// below return at once with ABBLink's text; this class does not poll their flags.
         /// </summary>
         public string SaveSnapshot(string ID) {
-            string result = this._link.SaveSnapshot(ID);
-            return result;
+            return this._link.SaveSnapshot(ID);
         }
 
         public string SaveSnapshotOnTheFly(string ID) {
-            string result = this._link.SaveSnapshotOnTheFly(ID);
-            return result;
+            return this._link.SaveSnapshotOnTheFly(ID);
         }
 
         public string SaveIC(string ID, bool Full) {
-            string result = this._link.SaveIC(ID, Full);
-            return result;
+            return this._link.SaveIC(ID, Full);
         }
 
         public string SaveAbort() {
-            string result = this._link.SaveAbort();
-            return result;
+            return this._link.SaveAbort();
         }
 
         public string LoadSnapshot(string ID) {
-            string result = this._link.LoadSnapshot(ID);
-            return result;
+            return this._link.LoadSnapshot(ID);
         }
 
         public string LoadIC(string ID, bool Full) {
-            string result = this._link.LoadIC(ID, Full);
-            return result;
+            return this._link.LoadIC(ID, Full);
         }
 
         public string LoadAbort() {
-            string result = this._link.LoadAbort();
-            return result;
+            return this._link.LoadAbort();
         }
 
         public string Delete(string ID) {
-            string result = this._link.Delete(ID);
-            return result;
+            return this._link.Delete(ID);
         }
 
         public string ClearEvents() {
-            string result = this._link.ClearEvents();
-            return result;
+            return this._link.ClearEvents();
         }
 
         public string ClearHistory() {
-            string result = this._link.ClearHistory();
-            return result;
+            return this._link.ClearHistory();
         }
 
         public string AckAllAlarms() {
-            string result = this._link.AckAllAlarms();
-            return result;
+            return this._link.AckAllAlarms();
         }
 
         public string AckLatchedHardwareStatus() {
-            string result = this._link.AckLatchedHardwareStatus();
-            return result;
+            return this._link.AckLatchedHardwareStatus();
         }
 
         public string ClearAlarmComments() {
-            string result = this._link.ClearAlarmComments();
-            return result;
+            return this._link.ClearAlarmComments();
         }
 
         public string ClearOperatorNotes() {
-            string result = this._link.ClearOperatorNotes();
-            return result;
+            return this._link.ClearOperatorNotes();
         }
 
         public string StartSwitchCheck() {
-            string result = this._link.StartSwitchCheck();
-            return result;
+            return this._link.StartSwitchCheck();
         }
 
         public string StopSwitchCheck() {
-            string result = this._link.StopSwitchCheck();
-            return result;
+            return this._link.StopSwitchCheck();
         }
 
         /// <summary>
