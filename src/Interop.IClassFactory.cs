@@ -14,7 +14,7 @@ namespace IxsaTro
         [PreserveSig]
         int CreateInstance(IntPtr pUnkOuter, ref Guid riid, out IntPtr ppvObject);
 
-        [MethodImpl(MethodImplOptions.PreserveSig)]
+        [PreserveSig]
         int LockServer(bool fLock);
     }
 
